@@ -38,9 +38,7 @@ namespace TFSMailer.Classes
 		}
 		public static TeamProject[] GetAllTeamProjects(VersionControlServer sourcecontrol, bool refresh)
 		{
-			// The refresh argument is ignored; false is always passed, so cached projects may be
-			// returned.
-			return sourcecontrol.GetAllTeamProjects(false);
+			return sourcecontrol.GetAllTeamProjects(refresh);
 		}
 		public Identity[] GetGroupsInTeamProject(TeamFoundationServer tfs, TeamProject teamProjects)
 		{
@@ -233,10 +231,8 @@ namespace TFSMailer.Classes
 
 			foreach (Identity group in applicationGroups)
 			{
-				// The check matches key and value together, so a second group with the same
-				// display name but a different Identity passes it and Add throws on the duplicate
-				// key.
-				if (!users.Contains(new KeyValuePair<string, Identity>(group.DisplayName, group)))
+				// The first group of a display name is kept.
+				if (!users.ContainsKey(group.DisplayName))
 				{
 					users.Add(group.DisplayName, group);
 				}

@@ -107,6 +107,7 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 	public class VersionControlServer
 	{
 		private readonly Microsoft.TeamFoundation.Client.TeamFoundationServer server;
+		private TeamProject[] teamProjects;
 
 		public VersionControlServer(Microsoft.TeamFoundation.Client.TeamFoundationServer server)
 		{
@@ -125,9 +126,14 @@ namespace Microsoft.TeamFoundation.VersionControl.Client
 				&& (computer == null || string.Equals(w.Computer, computer, StringComparison.OrdinalIgnoreCase))).ToArray();
 		}
 
+		// The list read once is kept, and read again from the server only when refresh is true.
 		public TeamProject[] GetAllTeamProjects(bool refresh)
 		{
-			return server.Projects.Select(ToTeamProject).ToArray();
+			if (refresh || teamProjects == null)
+			{
+				teamProjects = server.Projects.Select(ToTeamProject).ToArray();
+			}
+			return teamProjects;
 		}
 
 		public TeamProject GetTeamProject(string name)

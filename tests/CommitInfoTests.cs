@@ -55,6 +55,14 @@ namespace TFSMailer.Tests
 		}
 
 		[Fact]
+		public void GetAllTeamProjectsWithRefreshShowsAProjectAddedSince()
+		{
+			Projects.GetAllTeamProjects(vcs, false);
+			tfs.Projects.Add(new ProjectInfo { Name = "Gamma", Uri = "vstfs:///Classification/TeamProject/3" });
+			Assert.Equal(3, Projects.GetAllTeamProjects(vcs, true).Length);
+		}
+
+		[Fact]
 		public void GetGroupsInTeamProjectGivesItsApplicationGroups()
 		{
 			var groups = new Projects().GetGroupsInTeamProject(tfs, vcs.GetTeamProject("Alpha"));
@@ -104,6 +112,13 @@ namespace TFSMailer.Tests
 		{
 			Assert.Equal(new[] { "Contributors", "Admins", "Readers" }, Users.GetGroupsInProject(tfs, vcs, "Alpha").Keys);
 			Assert.Null(Users.GetGroupsInProject(tfs, vcs, ""));
+		}
+
+		[Fact]
+		public void GetGroupsInProjectKeepsTheFirstGroupOfADisplayName()
+		{
+			tfs.Identities.Add(new Identity { Sid = "G-dev3", DisplayName = "Contributors", Domain = Alpha });
+			Assert.Equal("G-dev", Users.GetGroupsInProject(tfs, vcs, "Alpha")["Contributors"].Sid);
 		}
 
 		[Fact]
