@@ -34,13 +34,13 @@ namespace TFSMailer.Example
 			var vcs = (VersionControlServer)tfs.GetService(typeof(VersionControlServer));
 
 			var projects = new Projects();
-			TeamProject webProject = Projects.GetAllTeamProjects(vcs, false)[0];
-			Identity contributors = projects.GetGroupsInTeamProject(tfs, webProject)[0];
+			TeamProject[] teamProjects = Projects.GetAllTeamProjects(vcs, true);
+			Identity[] webGroups = projects.GetGroupsInTeamProject(tfs, teamProjects[0]);
 			Print("1. My workspaces on this host", TFSWorkspace.GetWorkspaces(vcs).Select(w => w.Name));
 			Print("2. All projects", Projects.GetListAllProjects(tfs).Select(p => p.Name));
-			Print("3. Team projects", Projects.GetAllTeamProjects(vcs, true).Select(p => p.Name));
-			Print("4. Groups in Web", projects.GetGroupsInTeamProject(tfs, webProject).Select(g => g.DisplayName));
-			Print("5. Members of Web's Contributors", projects.ReadIdentities(tfs, contributors).SelectMany(g => g.Members));
+			Print("3. Team projects", teamProjects.Select(p => p.Name));
+			Print("4. Groups in Web", webGroups.Select(g => g.DisplayName));
+			Print("5. Members of Web's Contributors", projects.ReadIdentities(tfs, webGroups[0]).SelectMany(g => g.Members));
 			Print("6. Identity S-2", new[] { projects.ReadIdentity(tfs, "S-2").DisplayName });
 			Print("7. Build definitions in Api", new Build().GetBuildDefinitions("Api", tfs).Select(d => d.Name));
 			Print("8. Users in Web", Users.GetUsersList(tfs, vcs, "Web").Keys);
