@@ -40,10 +40,10 @@ namespace TFSMailer.Classes
 		{
 			return sourcecontrol.GetAllTeamProjects(refresh);
 		}
-		public Identity[] GetGroupsInTeamProject(TeamFoundationServer tfs, TeamProject teamProjects)
+		public Identity[] GetGroupsInTeamProject(TeamFoundationServer tfs, TeamProject teamProject)
 		{
 			var idService = (IGroupSecurityService)tfs.GetService(typeof(IGroupSecurityService));
-			return idService.ListApplicationGroups(teamProjects.ArtifactUri.AbsoluteUri);
+			return idService.ListApplicationGroups(teamProject.ArtifactUri.AbsoluteUri);
 		}
 		public Identity[] ReadIdentities(TeamFoundationServer tfs, Identity identity)
 		{
