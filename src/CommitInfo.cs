@@ -15,7 +15,7 @@ namespace TFSMailer.Classes
 		{
 			// Only workspaces owned by the authenticated user on this host are returned, matched
 			// by the DNS host name.
-			var computerName = Dns.GetHostName().ToString();
+			var computerName = Dns.GetHostName();
 
 			return sourcecontrol.QueryWorkspaces(null, sourcecontrol.AuthenticatedUser, computerName);
 		}
