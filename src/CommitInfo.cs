@@ -222,7 +222,7 @@ namespace TFSMailer.Classes
 				return null;
 			}
 
-			var users = new Dictionary<string, Identity>();
+			var groups = new Dictionary<string, Identity>();
 
 
 			TeamProject source = sourcecontrol.GetTeamProject(teamProject);
@@ -232,13 +232,13 @@ namespace TFSMailer.Classes
 			foreach (Identity group in applicationGroups)
 			{
 				// The first group of a display name is kept.
-				if (!users.ContainsKey(group.DisplayName))
+				if (!groups.ContainsKey(group.DisplayName))
 				{
-					users.Add(group.DisplayName, group);
+					groups.Add(group.DisplayName, group);
 				}
 			}
 
-			return users;
+			return groups;
 		}
 
 		public static Identity GetUserInfo(TeamFoundationServer tfs, string accountname)
